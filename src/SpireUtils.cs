@@ -45,10 +45,16 @@ class SpireUtils
         Spire.Doc.License.LicenseProvider.SetLicenseKey(key);
 
         // 应用证书
-        var license = new Aspose.Imaging.License();
-        using (var stream = new MemoryStream(Convert.FromBase64String(ASPOSE_KEY)))
+        try
         {
-            license.SetLicense(stream);
+            var license = new Aspose.Imaging.License();
+            using (var stream = new MemoryStream(Convert.FromBase64String(ASPOSE_KEY)))
+            {
+                license.SetLicense(stream);
+            }
+        }
+        catch (System.Exception ex)
+        {
         }
     }
 
