@@ -47,7 +47,7 @@ public class OfdAndDrawingTests
         {
             Assert.Equal(new[] { (220.0, 120.0), (320.0, 420.0) }, pdfDoc.GetPages().Select(page => (page.Width, page.Height)));
             Assert.Equal(new[] { (10.0, 10.0, 200.0, 100.0), (10.0, 10.0, 300.0, 400.0) }, pdfDoc.GetPages()
-                .Select(page => page.GetImages().Single().Bounds).Select(b => (b.Left, b.Bottom, b.Width, b.Height)));
+                .Select(page => page.GetImages().Single().BoundingBox).Select(b => (b.Left, b.Bottom, b.Width, b.Height)));
         }
     }
 }
