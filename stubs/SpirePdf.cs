@@ -38,8 +38,8 @@ namespace Spire.Pdf
         }
 
         public PdfDocument(string filePath)
-            : this(new MemoryStream(File.ReadAllBytes(filePath)))
         {
+            Document = PdfReader.Open(new MemoryStream(File.ReadAllBytes(filePath)), PdfDocumentOpenMode.Modify);
         }
 
         public PdfDocument(Stream stream)
