@@ -184,6 +184,7 @@ class SpireUtils
         using (MemoryStream pdfStream = new MemoryStream())
         {
             ofdConverter.ToPdf(pdfStream);
+            pdfStream.Position = 0;
             PdfDocument pdfDoc2 = new PdfDocument(pdfStream);
             return pdfDoc2;
         }
@@ -257,6 +258,7 @@ class SpireUtils
                 IsEmbeddedAllFonts = true
             };
             wordDoc.SaveToStream(pdfStream, op);
+            pdfStream.Position = 0;
             PdfDocument pdfDoc3 = new PdfDocument(pdfStream);
             return pdfDoc3;
         }
@@ -287,6 +289,7 @@ class SpireUtils
                 using (var stream = new MemoryStream())
                 {
                     image.Save(stream, ImageFormat.Png);
+                    stream.Position = 0;
                     PdfImage pdfImage = PdfImage.FromStream(stream);
                     pdfPage.Canvas.DrawImage(pdfImage, x, y, pdfImage.Width, pdfImage.Height);
                     iIdx++;
@@ -336,6 +339,7 @@ class SpireUtils
     {
         MemoryStream intputStream = new MemoryStream();
         pdfDoc.SaveToStream(intputStream, Spire.Pdf.FileFormat.DOC);
+        intputStream.Position = 0;
         Document wordDoc = new Document(intputStream);
 
         var filePath = dstPath;
@@ -353,6 +357,7 @@ class SpireUtils
     {
         MemoryStream intputStream = new MemoryStream();
         pdfDoc.SaveToStream(intputStream, Spire.Pdf.FileFormat.DOCX);
+        intputStream.Position = 0;
         Document wordDoc = new Document(intputStream);
 
         var filePath = dstPath;

@@ -75,6 +75,7 @@ namespace Spire.Pdf
                 // 先写出docx，再由LibreOffice转换为Word 97格式
                 MemoryStream docxStream = new MemoryStream();
                 SaveToDocx(docxStream);
+                docxStream.Position = 0;
                 using (Spire.Doc.Document wordDoc = new Spire.Doc.Document(docxStream))
                 {
                     stream.Write(wordDoc.Convert("doc"));
@@ -206,12 +207,11 @@ namespace Spire.Pdf
     internal static class StreamHelper
     {
         /// <summary>
-        /// 从头读出流的全部内容
+        /// 从当前位置读出流的其余内容
         /// </summary>
         internal static byte[] ReadAll(Stream stream)
         {
             MemoryStream memoryStream = new MemoryStream();
-            stream.Position = 0;
             stream.CopyTo(memoryStream);
             return memoryStream.ToArray();
         }
