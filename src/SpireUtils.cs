@@ -185,8 +185,7 @@ class SpireUtils
         {
             ofdConverter.ToPdf(pdfStream);
             pdfStream.Position = 0;
-            PdfDocument pdfDoc2 = new PdfDocument(pdfStream);
-            return pdfDoc2;
+            return new PdfDocument(pdfStream);
         }
     }
 
@@ -198,8 +197,8 @@ class SpireUtils
     /// <returns></returns>
     public static PdfDocument CreatePdfFromText(string text, List<int> indices = null)
     {
-        PdfDocument pdfDoc3 = new PdfDocument();
-        PdfPageBase pdfPage = pdfDoc3.Pages.Add();
+        PdfDocument pdfDoc = new PdfDocument();
+        PdfPageBase pdfPage = pdfDoc.Pages.Add();
         PdfTrueTypeFont font = new PdfTrueTypeFont(new Font("Microsoft YaHei", 12F), 12F, true);
         PointF location = new PointF(0f, 0f);
         PdfBrush brush = PdfBrushes.Black;
@@ -213,7 +212,7 @@ class SpireUtils
         textWidget.StringFormat = strFormat;
         RectangleF bounds = new RectangleF(location, pdfPage.Canvas.ClientSize);
         textWidget.Draw(pdfPage, bounds, layout);
-        return pdfDoc3;
+        return pdfDoc;
     }
 
     /// <summary>
@@ -259,8 +258,7 @@ class SpireUtils
             };
             wordDoc.SaveToStream(pdfStream, op);
             pdfStream.Position = 0;
-            PdfDocument pdfDoc3 = new PdfDocument(pdfStream);
-            return pdfDoc3;
+            return new PdfDocument(pdfStream);
         }
     }
 
@@ -311,9 +309,8 @@ class SpireUtils
     /// <returns></returns>
     public static string PdfSaveToFile(PdfDocument pdfDoc, string dstPath)
     {
-        var filePath = dstPath;
-        pdfDoc.SaveToFile(filePath, Spire.Pdf.FileFormat.PDF);
-        return filePath;
+        pdfDoc.SaveToFile(dstPath, Spire.Pdf.FileFormat.PDF);
+        return dstPath;
     }
 
     /// <summary>
@@ -324,9 +321,8 @@ class SpireUtils
     /// <returns></returns>
     public static string PdfSaveToOfdFile(PdfDocument pdfDoc, string dstPath)
     {
-        var filePath = dstPath;
-        pdfDoc.SaveToFile(filePath, Spire.Pdf.FileFormat.OFD);
-        return filePath;
+        pdfDoc.SaveToFile(dstPath, Spire.Pdf.FileFormat.OFD);
+        return dstPath;
     }
 
     /// <summary>
@@ -342,9 +338,8 @@ class SpireUtils
         intputStream.Position = 0;
         Document wordDoc = new Document(intputStream);
 
-        var filePath = dstPath;
-        wordDoc.SaveToFile(filePath, Spire.Doc.FileFormat.Doc);
-        return filePath;
+        wordDoc.SaveToFile(dstPath, Spire.Doc.FileFormat.Doc);
+        return dstPath;
     }
 
     /// <summary>
@@ -360,9 +355,8 @@ class SpireUtils
         intputStream.Position = 0;
         Document wordDoc = new Document(intputStream);
 
-        var filePath = dstPath;
-        wordDoc.SaveToFile(filePath, Spire.Doc.FileFormat.Docx);
-        return filePath;
+        wordDoc.SaveToFile(dstPath, Spire.Doc.FileFormat.Docx);
+        return dstPath;
     }
 
     /// <summary>
