@@ -167,7 +167,6 @@ class CajConverter
                 iProgress += (int)iCurTotalStep;
                 Console.WriteLine(string.Format("{0:0.00}%", (iProgress * 1.0) / 10.0));
             };
-            ImageCodecInfo[] arrEncoder = ImageCodecInfo.GetImageEncoders();
             string szPageNamePrefix = Path.GetFileName(szDstDir) + "_";     // 用目录名作为图像页码前缀
             SpireUtils.PdfSaveToImages(pdfDoc, szDstDirPath, szPageNamePrefix, extName, quality, progress, indices);
         }

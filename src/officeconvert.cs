@@ -24,7 +24,7 @@ class OfficeUtils
                         filePath, false, false, false
                     });
 
-                    iPageCount = (int)doc.GetType().InvokeMember("ComputeStatistics", System.Reflection.BindingFlags.InvokeMethod, null, doc, new object[] { (int)2 /* wdStatisticPages */ });
+                    iPageCount = (int)doc.GetType().InvokeMember("ComputeStatistics", System.Reflection.BindingFlags.InvokeMethod, null, doc, new object[] { 2 /* wdStatisticPages */ });
                     doc.GetType().InvokeMember("Close", System.Reflection.BindingFlags.InvokeMethod, null, doc, new object[] { false });
                 }
                 catch (System.Exception ex)
